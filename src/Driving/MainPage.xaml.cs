@@ -65,7 +65,10 @@ namespace Driving
         /// Matches the 99 small mushrooms placed in slots 1..99.
         /// </summary>
         private int ShroonsLeft = 99;
-        private int BubblesLeft = 20;
+        /// <summary>
+        /// Matches the 21 bubbles placed in slots 105..125.
+        /// </summary>
+        private int BubblesLeft = 21;
         /// <summary>
         /// Together with Seconds this starts the clock at 5:59, so a round lasts six minutes unless
         /// pickups add time.
@@ -717,7 +720,7 @@ namespace Driving
             }
             GameState = (int)GameModes.MODE_GAME;
             ShroonsLeft = 99;
-            BubblesLeft = 20;
+            BubblesLeft = 21;
             Minutes = 5;
             Seconds = 59;
             // SecondClick is started at every new round, and SecondsEvent ignores ticks outside
