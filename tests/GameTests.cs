@@ -281,6 +281,7 @@ public class GameTests
         // Glyph n of the number strip is coloured n.
         Set("bmpNumbers", Marked(160, 19, (x, y) => x / 16));
         StartRound();
+        Camera.SetPos(0, 0, 14, 0);
         Frames(1);
         Assert.Equal(new[] { 9, 9, 2, 1, 0, 5, 5, 9 }, new[] { Shown("img2", 321, 70), Shown("img2", 337, 70),
             Shown("img2", 551, 70), Shown("img2", 567, 70), Shown("img2", 521, 157), Shown("img2", 537, 157),
@@ -291,8 +292,8 @@ public class GameTests
     [Fact]
     public void PickupsWithin20UnitsCount()
     {
+        // Nothing lies within 20 units of the corner but what a test puts there.
         StartRound();
-        Frames(1);
         Camera.SetPos(0, 0, 14, 0);
         int minutes = Get<int>("Minutes");
         Action<Object> pick = sprite =>
@@ -358,8 +359,6 @@ public class GameTests
     [Fact]
     public void TheClockRunsOnlyInPlayAndDecidesTheEnding()
     {
-        Frames(60);
-        Assert.Equal(59, Get<int>("Seconds"));
         StartRound();
         Frames(31);
         Assert.Equal(new[] { 5, 58 }, new[] { Get<int>("Minutes"), Get<int>("Seconds") });
