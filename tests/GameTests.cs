@@ -255,18 +255,17 @@ public class GameTests
 
         // One map cell is marked: the ground point 100 ahead, at x 1100, z 1000.
         var world = new World { SinTable = sin, CosTable = cos };
-        typeof(World).GetField("Map", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(world, Marked(256, 256, (x, y) => x == 1100 / 8 && y == 1000 / 8 ? 1 : 2));
-        typeof(World).GetField("Floor", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(world, Marked(64, 64, (x, y) => 3));
+        Action<string, BITMAP> give = (name, bmp) =>
+            typeof(World).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(world, bmp);
+        give("Map", Marked(256, 256, (x, y) => x == 1100 / 8 && y == 1000 / 8 ? 1 : 2));
+        give("Floor", Marked(64, 64, (x, y) => 3));
         world.DrawGround(dest, 1000, 1000, 24, 0, 100);
         Assert.Equal(1, dest.Source.Pixels[164 * 640 + 320]);
         Assert.Equal(2, dest.Source.Pixels[140 * 640 + 320]);
         Assert.Equal(2, dest.Source.Pixels[164 * 640 + 250]);
 
         // Sky column c holds c; turning left moves it right, and a full turn brings it round.
-        typeof(World).GetField("Sky", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(world, Marked(1024, 1, (x, y) => x));
+        give("Sky", Marked(1024, 1, (x, y) => x));
         world.DrawSky(dest, 1000, 1000, 24, 0, 100);
         Assert.Equal(0, dest.Source.Pixels[99 * 640 + 320]);
         world.DrawSky(dest, 1000, 1000, 24, 20, 100);
