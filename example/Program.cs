@@ -61,12 +61,14 @@ public static class Program
         {
             if (image.Source is WriteableBitmap bmp)
             {
+                int left = (int)Canvas.GetLeft(image);
+                int top = (int)Canvas.GetTop(image);
                 for (int y = 0; y < bmp.PixelHeight; y++)
                 {
                     for (int x = 0; x < bmp.PixelWidth; x++)
                     {
                         int argb = bmp.Pixels[y * bmp.PixelWidth + x];
-                        int i = (((int)Canvas.GetTop(image) + y) * width + (int)Canvas.GetLeft(image) + x) * 4;
+                        int i = ((top + y) * width + left + x) * 4;
                         rgba[i] = (byte)(argb >> 16);
                         rgba[i + 1] = (byte)(argb >> 8);
                         rgba[i + 2] = (byte)argb;
