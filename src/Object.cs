@@ -101,7 +101,8 @@ public class Object
     }
 
     /// <summary>
-    /// Src must hold an image at each index plus Frame that is used.
+    /// Src must hold an image at each index plus Frame that is used, and for a type-0 object at
+    /// Index plus each of its 36 direction frames.
     /// </summary>
     public void Draw(List<BITMAP> Src, BITMAP Dest, float CamX, float CamZ, int CamY,
         int CamAngle, int hori)
@@ -155,8 +156,8 @@ public class Object
                     // 3960 / 110 gives 36 direction frames; for example obframe 2200 maps to frame
                     // 20.
                     obframe /= 110;
-                    Allegro.stretch_blit(Src[this.Index + Frame], Dest, 0, 0,
-                        Src[Index + Frame].w, Src[Index + Frame].h, objx, objy, objw, objh);
+                    Allegro.stretch_blit(Src[this.Index + obframe], Dest, 0, 0,
+                        Src[Index + obframe].w, Src[Index + obframe].h, objx, objy, objw, objh);
                     break;
                 case 1: // Animated object
                     // Three detail levels by distance: Index under 300, Index1 under 600, and

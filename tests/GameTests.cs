@@ -252,6 +252,12 @@ public class GameTests
         sprite.dist = 900;
         sprite.Draw(red, dest, 1000, 1000, 24, 0, 100);
         Assert.DoesNotContain(unchecked((int)0xFFFF0000), dest.Source.Pixels);
+        // A type-0 sprite shows the direction frame that its angle gives: (1100 + 76) / 110 is 10.
+        var frames = Enumerable.Range(0, 36).Select(n => Marked(1, 1, (x, y) => unchecked((int)0xFF000000) | n)).ToList();
+        sprite.dist = 100;
+        sprite.Angle = 1100;
+        sprite.Draw(frames, dest, 1000, 1000, 24, 0, 100);
+        Assert.Equal(unchecked((int)0xFF000000) | 10, dest.Source.Pixels[150 * 640 + 320]);
 
         // One map cell is marked: the ground point 100 ahead, at x 1100, z 1000.
         var world = new World { SinTable = sin, CosTable = cos };
@@ -286,6 +292,17 @@ public class GameTests
             Shown("img2", 551, 70), Shown("img2", 567, 70), Shown("img2", 521, 157), Shown("img2", 537, 157),
             Shown("img2", 555, 157), Shown("img2", 571, 157) });
         Assert.NotEqual(Art("check.png"), Shown("img2", 101, 101));
+
+        // A check mark of one round is gone in the next.
+        Set("GotDuckie", true);
+        Frames(1);
+        Assert.Equal(Art("check.png"), Shown("img2", 321, 136));
+        Set("GameState", (int)GameModes.MODE_DEAD);
+        page.RaiseMouseLeftButtonUp();
+        StartRound();
+        Camera.SetPos(0, 0, 14, 0);
+        Frames(1);
+        Assert.NotEqual(Art("check.png"), Shown("img2", 321, 136));
     }
 
     [Fact]

@@ -424,8 +424,8 @@ namespace Driving
                 clsNumbers.Draw(bmpNumbers, BackBuffer, 551, 70, BubblesLeft);
                 clsNumbers.Draw(bmpNumbers, BackBuffer, 521, 157, Minutes);
                 clsNumbers.Draw(bmpNumbers, BackBuffer, 555, 157, Seconds);
-                // Check marks are blitted onto BackBuffer and stay there, since it is never
-                // reloaded.
+                // Check marks are blitted onto BackBuffer and stay there until New_Level reloads
+                // it.
                 if (GotMega == true)
                     Allegro.alpha_blit(bmpCheck, BackBuffer, 0, 0, 100, 100, bmpCheck.w, bmpCheck.h);
                 if (GotDuckie == true)
@@ -730,6 +730,8 @@ namespace Driving
             GotFlower = false;
             GotDuckie = false;
             GotPipe = false;
+            // A clean HUD, without the check marks of the last round.
+            BackBuffer = Allegro.LoadBitmap("/Driving;component/data/hud.jpg");
             OkToJump = true;
         }
 
