@@ -321,7 +321,7 @@ public class GameTests
 
         pick(Sprite(s => s.Index == 0 && s.Height <= 100));
         Frames(2);
-        Assert.Equal(98, Get<int>("ShroonsLeft"));
+        Assert.Equal(98, Get<int>("ShroomsLeft"));
         foreach (Object bubble in Get<List<Object>>("Sprites").Where(s => s.Index == 24).ToList())
             pick(bubble);
         Assert.Equal(0, Get<int>("BubblesLeft"));
@@ -338,7 +338,7 @@ public class GameTests
         sign.SetPos(5, 5, 0, 0);
         Frames(2);
         Assert.Equal(1, sign.Exists);
-        Assert.Equal(98, Get<int>("ShroonsLeft"));
+        Assert.Equal(98, Get<int>("ShroomsLeft"));
 
         Assert.Null(Get<Image>("img1").Effect);
         pick(Sprite(s => s.Index == 3));
@@ -398,12 +398,12 @@ public class GameTests
     {
         StartRound();
         Set("GotMega", true);
-        Set("ShroonsLeft", 1);
+        Set("ShroomsLeft", 1);
         Camera.SetPos(2040, 1000, 14, 0);
         Camera.Vel.x = 8;
         Frames(1);
         Assert.Equal(GameModes.MODE_GAME, State);
-        Set("ShroonsLeft", 0);
+        Set("ShroomsLeft", 0);
         Frames(1);
         Assert.Equal(GameModes.MODE_WIN2, State);
     }

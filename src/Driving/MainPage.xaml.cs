@@ -64,7 +64,7 @@ namespace Driving
         /// <summary>
         /// Matches the 99 small mushrooms placed in slots 1..99.
         /// </summary>
-        private int ShroonsLeft = 99;
+        private int ShroomsLeft = 99;
         /// <summary>
         /// Matches the 21 bubbles placed in slots 105..125.
         /// </summary>
@@ -305,28 +305,28 @@ namespace Driving
                 {
                     Camera.Pos.x = 2048;
                     if (GotMega == true)
-                        if (ShroonsLeft < 1)
+                        if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
                 if(Camera.Pos.z + tmp_z > 2048) 
                 {
                     Camera.Pos.z = 2048;
                     if (GotMega == true)
-                        if (ShroonsLeft < 1)
+                        if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
                 if(Camera.Pos.x + tmp_x < 0) 
                 {
                     Camera.Pos.x = 0;
                     if (GotMega == true)
-                        if (ShroonsLeft < 1)
+                        if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
                 if(Camera.Pos.z + tmp_z < 0) 
                 {
                     Camera.Pos.z = 0;
                     if (GotMega == true)
-                        if (ShroonsLeft < 1)
+                        if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
                 // YVelocity is truncated toward zero, so values between -1 and 1 leave the height
@@ -379,7 +379,7 @@ namespace Driving
                                 }
                                 else
                                 {
-                                    ShroonsLeft -= 1;
+                                    ShroomsLeft -= 1;
                                     Sprites[i].Exists = 0;
                                 }
                                 break;
@@ -420,7 +420,7 @@ namespace Driving
                         Sprites[i].Draw(bmpStores, Render, Camera.Pos.x, Camera.Pos.z, Camera.y + 10, Camera.Angle, 100);
                 }
                 // Each counter shows two digits, so values must stay within 0..99.
-                clsNumbers.Draw(bmpNumbers, BackBuffer, 321, 70, ShroonsLeft);
+                clsNumbers.Draw(bmpNumbers, BackBuffer, 321, 70, ShroomsLeft);
                 clsNumbers.Draw(bmpNumbers, BackBuffer, 551, 70, BubblesLeft);
                 clsNumbers.Draw(bmpNumbers, BackBuffer, 521, 157, Minutes);
                 clsNumbers.Draw(bmpNumbers, BackBuffer, 555, 157, Seconds);
@@ -719,7 +719,7 @@ namespace Driving
                 Sprites[i].SinTable = SinTable;
             }
             GameState = (int)GameModes.MODE_GAME;
-            ShroonsLeft = 99;
+            ShroomsLeft = 99;
             BubblesLeft = 21;
             Minutes = 5;
             Seconds = 59;
