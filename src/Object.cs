@@ -69,17 +69,17 @@ public class Object
     {
         if (Exists != 0 && Index == 24)
         {
-            float tmp1;
-            float tmp2;
-            tmp2 = Vel.x * SinTable[Angle];
-            tmp1 = Vel.x * CosTable[Angle];
+            float stepX;
+            float stepZ;
+            stepZ = Vel.x * SinTable[Angle];
+            stepX = Vel.x * CosTable[Angle];
 
-            Pos.x += tmp1;
-            Pos.z += tmp2;
+            Pos.x += stepX;
+            Pos.z += stepZ;
             // The bounds test adds the step a second time, so it reverses one step before the
             // object would leave 0..2048.
-            if (Pos.x + tmp1 > 2048 | Pos.z + tmp2 > 2048 |
-                Pos.x + tmp1 < 0 | Pos.z + tmp2 < 0)
+            if (Pos.x + stepX > 2048 | Pos.z + stepZ > 2048 |
+                Pos.x + stepX < 0 | Pos.z + stepZ < 0)
             {
                 // Only Vel.x is flipped because Vel.x alone drives both axes along Angle.
                 Vel.x = -Vel.x;
@@ -156,7 +156,7 @@ public class Object
                     // 3960 / 110 gives 36 direction frames; for example obframe 2200 maps to frame
                     // 20.
                     obframe /= 110;
-                    Allegro.stretch_blit(Src[this.Index + obframe], Dest, 0, 0,
+                    Allegro.stretch_blit(Src[Index + obframe], Dest, 0, 0,
                         Src[Index + obframe].w, Src[Index + obframe].h, objx, objy, objw, objh);
                     break;
                 case 1: // Animated object

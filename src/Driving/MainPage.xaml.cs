@@ -291,38 +291,38 @@ namespace Driving
                         OkToJump = false;
                     }
                 }
-                float tmp_x;
+                float stepX;
                 // At heading 0 the camera moves along +x.
-                float tmp_z = -Camera.Vel.x * SinTable[Camera.Angle];
-                tmp_x = Camera.Vel.x * CosTable[Camera.Angle];
+                float stepZ = -Camera.Vel.x * SinTable[Camera.Angle];
+                stepX = Camera.Vel.x * CosTable[Camera.Angle];
 
-                Camera.Pos.x += tmp_x;
-                Camera.Pos.z += tmp_z;
+                Camera.Pos.x += stepX;
+                Camera.Pos.z += stepZ;
                 // Each edge test looks one step ahead of the position just updated and pins the
                 // camera to the 0..2048 border. Touching any border while holding the big mushroom
                 // with all small ones collected gives the second ending.
-                if (Camera.Pos.x + tmp_x > 2048)
+                if (Camera.Pos.x + stepX > 2048)
                 {
                     Camera.Pos.x = 2048;
                     if (GotMega == true)
                         if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
-                if(Camera.Pos.z + tmp_z > 2048) 
+                if(Camera.Pos.z + stepZ > 2048) 
                 {
                     Camera.Pos.z = 2048;
                     if (GotMega == true)
                         if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
-                if(Camera.Pos.x + tmp_x < 0) 
+                if(Camera.Pos.x + stepX < 0) 
                 {
                     Camera.Pos.x = 0;
                     if (GotMega == true)
                         if (ShroomsLeft < 1)
                             GameState = (int)GameModes.MODE_WIN2;
                 }
-                if(Camera.Pos.z + tmp_z < 0) 
+                if(Camera.Pos.z + stepZ < 0) 
                 {
                     Camera.Pos.z = 0;
                     if (GotMega == true)
@@ -534,14 +534,14 @@ namespace Driving
             for (int i = 0; i < 3960; i++)
             {
                 // Each step is 2 * pi / 3960 radians, so index 990 is a quarter turn.
-                float tmp = (float)(i * 0.0015866629563584813);
-                SinTable[i] = (float)Math.Sin(tmp);
-                CosTable[i] = (float)Math.Cos(tmp);
+                float radians = (float)(i * 0.0015866629563584813);
+                SinTable[i] = (float)Math.Sin(radians);
+                CosTable[i] = (float)Math.Cos(radians);
                 // Scaled by 1000. The values grow very large near 990 and 2970, where the cosine
                 // nears zero.
-                RCosTable[i] = (float)(1000.0 / Math.Cos(tmp));
+                RCosTable[i] = (float)(1000.0 / Math.Cos(radians));
             }
-            for (int i = 0; i < 100.0f; i++)
+            for (int i = 0; i < 100; i++)
             {
                 // Each step adds 0.2718..., e.g. ViewHeight[50] ≈ 13.59.
                 ViewHeight[i] = (float)(i * 0.271828282828283);
